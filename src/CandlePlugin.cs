@@ -32,9 +32,9 @@ namespace Peldevik.LightsAndDecor {
             }
             List<string> expectedMounts = new List<string>();
             if (chandelier) {
-                // Twelve-named prefab gets 4 mounts and every other chandelier gets 12; the mount
+                // The four-candle chandelier has 4 mounts and every other chandelier 12; the mount
                 // check below rejects any prefab whose names differ.
-                int count = twelve ? 4 : 12;
+                int count = four ? 4 : 12;
                 for (int candle = 1; candle <= count; candle++) expectedMounts.Add($"Candle_{candle}");
             } else {
                 for (int candle = 1; candle <= 5; candle++) {

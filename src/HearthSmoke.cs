@@ -136,6 +136,7 @@ namespace Peldevik.LightsAndDecor {
         private MeshRenderer smokeRenderer;
         private bool originalForceRenderingOff;
         private bool keepWhenReduced;
+        internal bool KeepWhenReduced => keepWhenReduced;
 
         /// <summary>
         /// Restores the saved renderer state before the marker is reused, because pooled puffs can

@@ -2,7 +2,6 @@ using BepInEx;
 using Jotunn.Entities;
 using Jotunn.Managers;
 using Jotunn.Configs;
-using Jotunn.Utils;
 using UnityEngine;
 using System.Collections;
 using System.IO;
@@ -68,6 +67,7 @@ namespace Peldevik.LightsAndDecor
                 smokeHarmony.PatchAll(typeof(HearthSmokeVisibilityPatch));
                 smokeHarmony.PatchAll(typeof(HearthSmokeOwnershipPatch));
                 smokeHarmony.PatchAll(typeof(HearthSmokeSpawnPatch));
+                smokeHarmony.PatchAll(typeof(HearthSmokeAlphaPatch));
 
                 if (HearthSmokeController.DiagnosticsEnabled)
                     Logger.LogInfo("[Peldevik Hearth Debug] Smoke patches installed.");
