@@ -35,12 +35,10 @@ namespace Jotunn.Configs
         {
             Item = item;
             Amount = amount;
-            Recover = recover;
         }
 
         public string Item { get; }
         public int Amount { get; }
-        public bool Recover { get; }
     }
 }
 
