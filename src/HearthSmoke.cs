@@ -164,7 +164,7 @@ namespace Peldevik.LightsAndDecor {
     [HarmonyPatch]
     internal static class HearthSmokeSpawnPatch {
         private static IEnumerable<System.Reflection.MethodBase> TargetMethods() => AccessTools.GetDeclaredMethods(typeof(SmokeSpawner))
-            .Where(method => method.Name == "Spawn").Cast<System.Reflection.MethodBase>();
+            .Where(method => method.Name == "Spawn");
         /// <summary>
         /// The previous owner is saved in __state so nested or reentrant spawns restore it.
         /// </summary>
