@@ -3,7 +3,6 @@ using UnityEngine;
 
 namespace Peldevik.LightsAndDecor
 {
-    // HEARTH SMOKE ALPHA PATCH
     [HarmonyPatch(typeof(Smoke), "GetAlpha")]
     internal static class HearthSmokeAlphaPatch
     {
